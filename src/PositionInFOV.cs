@@ -217,20 +217,23 @@ public class PositionInFOV : MonoBehaviour {
 	void Back (){
 		switch (target_to_position) {
 			case (targets.gameObject):
+			case (targets.camera):
 				checkGO();
-				Vector3 posDif = gObject.transform.position - startPosition;
-				float startRotAngle = Quaternion.Angle(gObject.transform.rotation, startRotation);
+				// What target_to_position moves goes back; the object's scale goes back in both modes.
+				Transform moved = (target_to_position == targets.camera) ? camera_view.transform : gObject.transform;
+				Vector3 posDif = moved.position - startPosition;
+				float startRotAngle = Quaternion.Angle(moved.rotation, startRotation);
 				Vector3 startScaleDif = gObject.transform.localScale - startScale;
 				
 				if(posDif.magnitude < threshold){
-					gObject.transform.position = startPosition;
+					moved.position = startPosition;
 				}else{
-					gObject.transform.position = Vector3.Lerp(gObject.transform.position, startPosition, damping_ratio);
+					moved.position = Vector3.Lerp(moved.position, startPosition, damping_ratio);
 				}
 				if(startRotAngle < threshold){
-					gObject.transform.rotation = startRotation;
+					moved.rotation = startRotation;
 				}else{
-					gObject.transform.rotation = Quaternion.Slerp(gObject.transform.rotation, startRotation, damping_ratio);
+					moved.rotation = Quaternion.Slerp(moved.rotation, startRotation, damping_ratio);
 				}
 				if(startScaleDif.magnitude < threshold){
 					gObject.transform.localScale = startScale;
@@ -246,9 +249,6 @@ public class PositionInFOV : MonoBehaviour {
 					positioning = false;
 					_back = false;
 				}
-				break;
-			case (targets.camera):
-				// In camera mode, going back does nothing while playing.
 				break;
 		}
 	}

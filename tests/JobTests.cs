@@ -76,6 +76,7 @@ public class JobTests {
 
 	[Theory]
 	[InlineData(PositionInFOV.targets.gameObject)]
+	[InlineData(PositionInFOV.targets.camera)]
 	public void Job3_goes_back_to_the_start_pose(PositionInFOV.targets target){
 		PositionInFOV fov = Scene(target);
 		Transform moved = Moved(fov);
