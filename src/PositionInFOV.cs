@@ -89,6 +89,7 @@ public class PositionInFOV : MonoBehaviour {
 			}
 			// Only a new, non-null target records a fresh start pose.
 			if(_gObject != value && value != null){
+				_gObject = value;
 				setStartState();
 			}
 			_gObject = value;
@@ -100,6 +101,7 @@ public class PositionInFOV : MonoBehaviour {
 		}
 		set {
 			if(_camera_view != value && value != null){
+				_camera_view = value;
 				setStartState();
 			}
 			_camera_view = value;
@@ -133,6 +135,7 @@ public class PositionInFOV : MonoBehaviour {
 		}
 		set {
 			if(_target_to_position != value){
+				_target_to_position = value;
 				setStartState();
 			}
 			_target_to_position = value;

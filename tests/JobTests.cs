@@ -92,6 +92,22 @@ public class JobTests {
 		Assert.False(fov.isGoingBack);
 	}
 
+	[Fact]
+	public void An_object_switched_to_during_play_goes_back_to_its_own_start_pose(){
+		PositionInFOV fov = Scene();
+		fov.Invoke("Start", 0);
+		Host.Run(fov, () => false, 5);
+		GameObject second = new GameObject("Second");
+		second.transform.position = new Vector3(5, 0, 10);
+		Host.Child(second, Vector3.zero, new Vector3(1, 1, 1));
+		fov.gObject = second;
+		Host.Run(fov, () => false, 5);
+		fov.GoBackward();
+		Host.Run(fov, () => !fov.isGoingBack);
+
+		Assert.True(second.transform.position == new Vector3(5, 0, 10));
+	}
+
 	[Theory]
 	[InlineData(PositionInFOV.targets.gameObject)]
 	[InlineData(PositionInFOV.targets.camera)]
