@@ -423,9 +423,8 @@ public class PositionInFOV : MonoBehaviour {
 		Vector3 difScale = gObject.transform.localScale - new Vector3(scaleFactor*startScale.x,scaleFactor*startScale.y,scaleFactor*startScale.z);
 		Vector3 moveVector = new Vector3(gObject.transform.localScale.x - (difScale.x*damping_ratio),gObject.transform.localScale.y - (difScale.y*damping_ratio),gObject.transform.localScale.z - (difScale.z*damping_ratio));
 
-		// This test uses the magnitude of the new scale, not the remaining difference, so it only
-		// snaps when the scale itself is near zero.
-		if(moveVector.magnitude < threshold){
+		// Snaps once the remaining difference is under threshold, as position and rotation do.
+		if(difScale.magnitude < threshold){
 			return new Vector3(scaleFactor*startScale.x,scaleFactor*startScale.y,scaleFactor*startScale.z);
 		}
 		return moveVector;

@@ -49,6 +49,20 @@ public class JobTests {
 	}
 
 	[Fact]
+	public void A_scaled_object_settles_as_soon_as_an_unscaled_one(){
+		PositionInFOV fov = Scene();
+		fov.Invoke("Start", 0);
+		int frames = Host.Run(fov, () => Ends(fov) == 1);
+		fov = Scene();
+		fov.scaleFactor = 2;
+		fov.Invoke("Start", 0);
+		Host.Run(fov, () => false, frames + 5);
+
+		Assert.Equal(1, Ends(fov));
+		Assert.True(fov.transform.localScale.x == 2 && fov.transform.localScale.y == 2 && fov.transform.localScale.z == 2);
+	}
+
+	[Fact]
 	public void Job2_frames_with_the_camera_looking_at_the_object(){
 		PositionInFOV fov = Scene(PositionInFOV.targets.camera);
 		fov.Invoke("Start", 0);
