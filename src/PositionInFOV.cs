@@ -55,9 +55,9 @@ public class PositionInFOV : MonoBehaviour {
 				return;
 			}
 			if(value != null && average_bounds){
-				// Bounds are measured once, while their size is zero, and are then reused for any
-				// later object.
-				if(go_bounds.size.magnitude == 0) {
+				// Bounds are measured for a newly assigned object, or while their size is zero;
+				// assigning the same object again reuses them.
+				if(go_bounds.size.magnitude == 0 || _gObject != value) {
 					MeshFilter[] meshFilter_s;
 					meshFilter_s = value.GetComponentsInChildren<MeshFilter>();
 					

@@ -164,6 +164,19 @@ public class JobTests {
 	}
 
 	[Fact]
+	public void An_object_assigned_later_is_framed_by_its_own_bounds(){
+		PositionInFOV fov = Scene();
+		fov.Invoke("Start", 0);
+		Host.Run(fov, () => Ends(fov) == 1);
+		GameObject twice = new GameObject("Twice");
+		Host.Child(twice, Vector3.zero, new Vector3(4, 4, 4));
+		fov.gObject = twice;
+		Host.Run(fov, () => Ends(fov) == 2);
+
+		Assert.True(twice.transform.position == new Vector3(0, 0, 2 * Framed));
+	}
+
+	[Fact]
 	public void Job7_finds_its_own_camera_else_the_main_one_else_logs_an_error(){
 		PositionInFOV fov = Scene();
 		Camera own = fov.gameObject.AddComponent<Camera>();
