@@ -34,7 +34,7 @@ public class PositionInFOV : MonoBehaviour {
 	public Vector3 startScale;
 
 	public MonoBehaviour Event_End_ScriptTarget = null;
-	public string Event_End_MethodName = null;
+	public string Event_End_MethodName = "";
 
 	[SerializeField] Bounds go_bounds = new Bounds();
 
@@ -244,8 +244,6 @@ public class PositionInFOV : MonoBehaviour {
 					gObject.transform.localScale = Vector3.Lerp(gObject.transform.localScale, startScale, damping_ratio);
 				}
 				if(posDif.magnitude < threshold && startRotAngle < threshold && startScaleDif.magnitude <threshold){
-					// Event_End_MethodName must not be null when a target is set, or the Length
-					// check throws.
 					if(Event_End_ScriptTarget != null && Event_End_MethodName.Length > 0){
 						Event_End_ScriptTarget.Invoke(Event_End_MethodName,0f);
 					}

@@ -63,6 +63,21 @@ public class JobTests {
 	}
 
 	[Fact]
+	public void An_end_callback_target_without_a_method_name_is_skipped(){
+		PositionInFOV fov = Scene().gameObject.AddComponent<PositionInFOV>();
+		fov.average_bounds = true;
+		fov.Event_End_ScriptTarget = fov.gameObject.GetComponent<EndCallback>();
+		fov.Invoke("Start", 0);
+		Host.Run(fov, () => false, 200);
+		Assert.True(fov.transform.position == new Vector3(0, 0, Framed));
+		fov.GoBackward();
+		Host.Run(fov, () => !fov.isGoingBack);
+
+		Assert.False(fov.isGoingBack || fov.positioning);
+		Assert.True(fov.transform.position == new Vector3(0, 0, 10));
+	}
+
+	[Fact]
 	public void Job2_frames_with_the_camera_looking_at_the_object(){
 		PositionInFOV fov = Scene(PositionInFOV.targets.camera);
 		fov.Invoke("Start", 0);
