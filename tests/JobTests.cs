@@ -31,7 +31,7 @@ public class JobTests {
 		Host.Run(fov, () => false, 20);
 
 		Assert.Equal(1, Ends(fov));
-		Assert.True(fov.transform.position == new Vector3(Framed, 0, -1), fov.transform.position.ToString());
+		Assert.True(fov.transform.position == new Vector3(Framed, 0, -1));
 		Assert.True(fov.transform.position == fov.calculatePosition() && fov.transform.rotation == fov.calculateRotation());
 	}
 
