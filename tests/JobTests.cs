@@ -122,7 +122,7 @@ public class JobTests {
 	}
 
 	[Fact]
-	public void An_object_switched_to_during_play_goes_back_to_its_own_start_pose(){
+	public void An_object_or_mode_switched_to_during_play_goes_back_to_its_own_start_pose(){
 		PositionInFOV fov = Scene();
 		fov.Invoke("Start", 0);
 		Host.Run(fov, () => false, 5);
@@ -135,6 +135,13 @@ public class JobTests {
 		Host.Run(fov, () => !fov.isGoingBack);
 
 		Assert.True(second.transform.position == new Vector3(5, 0, 10));
+
+		fov.positioning = true;
+		fov.target_to_position = PositionInFOV.targets.camera;
+		Host.Run(fov, () => false, 5);
+		fov.GoBackward();
+		Host.Run(fov, () => !fov.isGoingBack);
+		Assert.True(Camera.main.transform.position == Vector3.zero);
 	}
 
 	[Theory]
