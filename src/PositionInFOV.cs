@@ -233,6 +233,8 @@ public class PositionInFOV : MonoBehaviour {
 				}else{
 					moved.position = Vector3.Lerp(moved.position, startPosition, damping_ratio);
 				}
+				// Going back leaves the framed pose, so arriving there again is a new settle that calls back.
+				lastFramePosition = moved.position;
 				if(startRotAngle < threshold){
 					moved.rotation = startRotation;
 				}else{

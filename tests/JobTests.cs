@@ -119,6 +119,12 @@ public class JobTests {
 		Assert.True(moved.position == startPosition && moved.rotation == Quaternion.Euler(new Vector3(0, 30, 0)));
 		Assert.False(fov.positioning);
 		Assert.False(fov.isGoingBack);
+
+		// A second move to the same pose settles with its own callback.
+		fov.positioning = true;
+		fov.GoForward();
+		Host.Run(fov, () => Ends(fov) == 3);
+		Assert.Equal(3, Ends(fov));
 	}
 
 	[Fact]
