@@ -20,8 +20,8 @@ public class PositionInFOV : MonoBehaviour {
 	public enum targets { gameObject = 0, camera = 1 }
 
 	public float depth_adjustment = 10.0f;
-	public Vector3 rotation_offset = new Vector3 (0, 0, 0);
-	public Vector3 position_offset = new Vector3 (0, 0, 0);
+	public Vector3 rotation_offset = Vector3.zero;
+	public Vector3 position_offset = Vector3.zero;
 	public bool average_bounds = false;
 	public bool position_in_editor = true;
 	public float damping_ratio = 0.08f;
