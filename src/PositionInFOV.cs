@@ -343,7 +343,7 @@ public class PositionInFOV : MonoBehaviour {
 		// Distance is the half-extent over tan(FOV/2). For example, FOV 60 gives tan 30° ≈ 0.577,
 		// and a 2-unit side with depth_adjustment 10 gives 2 × 0.54 × 1.1 ≈ 1.19, so the distance
 		// is about 2.06 units.
-		float distanceFromCamera =  biggestSide / (tanT);
+		float distanceFromCamera = biggestSide / tanT;
 		Vector3 position;
 		if (target_to_position == targets.gameObject) {
 			position = camera_view.transform.position + camera_view.transform.forward * distanceFromCamera + camera_view.transform.rotation * position_offset;
