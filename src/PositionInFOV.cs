@@ -379,13 +379,6 @@ public class PositionInFOV : MonoBehaviour {
 	}
 
 	public Quaternion calculateRotation(){
-		float biggestSide = Mathf.Max(new float[] {go_bounds.size.x * gObject.transform.localScale.x, 
-												   go_bounds.size.y * gObject.transform.localScale.y, 
-												   go_bounds.size.z * gObject.transform.localScale.z});
-		
-		biggestSide *= .54f; //biggestSide multiplied by half the max angle the point can be from the center of the camera
-		biggestSide += biggestSide * depth_adjustment * .01f;
-		
 		Quaternion rotation;
 		if (target_to_position == targets.gameObject) {
 			rotation = Quaternion.LookRotation(gObject.transform.position - camera_view.transform.position, camera_view.transform.up) * Quaternion.Euler(rotation_offset);
